@@ -1,0 +1,75 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace HISClinic.UIProcess.ColumnStyles
+{
+	//扩展DataGridTextBoxColumn 类
+	//让Decimal列显示两位小数
+	public class DataGridDecimalColumn:DataGridTextBoxColumn
+	{
+		public DataGridDecimalColumn()
+		{
+		}
+		/// <summary>
+		/// Left empty so the column never opens an editor.
+		/// </summary>
+		protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string instantText, bool cellIsVisible)
+		{
+			//不做任何处理 使列不可编辑
+		}
+		protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
+		{
+			object Value = this.GetColumnValueAtRow(source,rowNum);
+			// Only decimal values are drawn; any other value, DBNull included, leaves the cell
+			// unpainted.
+			if(Value.GetType().ToString()=="System.Decimal")
+			{
+				// Always two decimals, e.g. 12.5 shows as "12.50" and 3.456 as "3.46".
+				string  Str = System.Convert.ToDecimal(Value).ToString("0.00");
+	
+				#region 格式化内容
+
+				StringFormat ColumnTextFormat = new StringFormat();
+
+				switch (this.Alignment)
+				{
+					case HorizontalAlignment.Left:   
+						ColumnTextFormat.Alignment = StringAlignment.Near;
+						break;
+					case HorizontalAlignment.Right:
+						ColumnTextFormat.Alignment = StringAlignment.Far;
+						break;
+					case HorizontalAlignment.Center:
+						ColumnTextFormat.Alignment = StringAlignment.Center;
+						break;
+					default:
+						break;
+				}
+
+				#endregion
+
+				#region 绘制格式后的内容
+
+				// Inset by 2 pixels from the top-left so the text does not touch the grid lines.
+				Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width ,bounds.Height -2 );
+
+				// The current row uses the grid's selection colours; other rows use the brushes
+				// passed in.
+				if (rowNum == this.DataGridTableStyle.DataGrid.CurrentRowIndex)
+				{
+					g.FillRectangle(new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),bounds);
+					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
+						new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor),ColumnContentRect,ColumnTextFormat);
+				}
+				else
+				{
+					g.FillRectangle(backBrush,bounds);
+					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
+						foreBrush,ColumnContentRect,ColumnTextFormat);
+				}
+				#endregion
+			}
+		}
+	}
+}
