@@ -1,0 +1,6 @@
+namespace HISClinic.DataModel {
+    public class CommonUsagesEx : CommonUsages {
+        public CommonUsagesEx() {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace HISClinic.DataModel {
+    public class DepartmentsEx : Departments {
+        public DepartmentsEx() {
+        }
+    }
+}

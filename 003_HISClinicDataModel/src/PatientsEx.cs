@@ -1,0 +1,6 @@
+namespace HISClinic.DataModel {
+    public class PatientsEx : Patients {
+        public PatientsEx() {
+        }
+    }
+}

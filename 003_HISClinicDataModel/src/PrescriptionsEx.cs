@@ -1,0 +1,6 @@
+namespace HISClinic.DataModel {
+    public class PrescriptionsEx : Prescriptions {
+        public PrescriptionsEx() {
+        }
+    }
+}

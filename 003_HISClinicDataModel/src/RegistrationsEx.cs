@@ -1,0 +1,6 @@
+namespace HISClinic.DataModel {
+    public class RegistrationsEx : Registrations {
+        public RegistrationsEx() {
+        }
+    }
+}
