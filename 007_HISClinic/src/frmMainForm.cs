@@ -640,7 +640,7 @@ namespace HISClinic
 				int RoleID = Convert.ToInt32(((UsersEx)CacheDataManager.GetCacheData("t_User")).t_User.Rows[0]["RoleID"]);
 				switch ((UsersEx.RoleEnum)RoleID)
 				{
-					case UsersEx.RoleEnum.Registrar:
+					case UsersEx.RoleEnum.RegisterPerson:
 						
 						ShowRegistrarUI(false);
 						break;

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using HISClinic.BLL;
 using HISClinic.DataModel;
-using HISClinic.DataModel.Patients;
+using t_PatientRow = HISClinic.DataModel.Patients.t_PatientRow;
 using HISClinic.UIProcess;
 
 #endregion

@@ -8,6 +8,9 @@ using HISClinic.UIProcess;
 
 namespace HISClinic.Controls
 {
+	public delegate void OnGetPatientInfoCompleted();
+	public delegate void OnGetPatientInfoFailed();
+
 	/// <summary>
 	/// Card lookup strip: Enter looks up the typed card number and either fills the value labels
 	/// and raises GetPatientInfoCompleted, or clears them and raises GetPatientInfoFailed.
