@@ -432,9 +432,9 @@ namespace HISClinic
 
 		private static void Bind(ComboBox comboBox, DataTable table, string displayMember, string valueMember)
 		{
-			comboBox.DataSource = table;
 			comboBox.DisplayMember = displayMember;
 			comboBox.ValueMember = valueMember;
+			comboBox.DataSource = table;
 		}
 
 		private void cboMedicine_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -469,6 +469,7 @@ namespace HISClinic
 				_masterRow = _prescriptions.t_PrescriptionMaster.Newt_PrescriptionMasterRow();
 				_masterRow.PatientID = patientRow.PatientID;
 				_masterRow.PatientName = patientRow.Name;
+				_masterRow.FirstVisit = this.chkFirstVisit.Checked;
 				_masterRow.PrescriberID = userRow.UserID;
 				_masterRow.PrescriberName = userRow.Name;
 				if (doctors != null)

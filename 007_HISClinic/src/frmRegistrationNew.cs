@@ -183,17 +183,17 @@ namespace HISClinic
 				RegistrationTypesEx registrationTypes = new RegistrationType().GetRegistrationType();
 				if (registrationTypes != null)
 				{
-					this.cboRegistrationType.DataSource = registrationTypes.t_RegistrationType;
 					this.cboRegistrationType.DisplayMember = "Name";
 					this.cboRegistrationType.ValueMember = "RegistrationTypeID";
+					this.cboRegistrationType.DataSource = registrationTypes.t_RegistrationType;
 				}
 				_doctors = new User.Doctor().GetDoctor();
 				DepartmentsEx departments = new Department().GetDepartment();
 				if (departments != null)
 				{
-					this.cboDepartment.DataSource = departments.t_Department;
 					this.cboDepartment.DisplayMember = "Name";
 					this.cboDepartment.ValueMember = "DepartmentID";
+					this.cboDepartment.DataSource = departments.t_Department;
 				}
 			}
 			catch (Exception error)
@@ -211,9 +211,9 @@ namespace HISClinic
 				return;
 			DataView doctorView = new DataView(_doctors.t_Doctor);
 			doctorView.RowFilter = "DepartmentID=" + Convert.ToInt32(this.cboDepartment.SelectedValue);
-			this.cboDoctor.DataSource = doctorView;
 			this.cboDoctor.DisplayMember = "Name";
 			this.cboDoctor.ValueMember = "DoctorID";
+			this.cboDoctor.DataSource = doctorView;
 		}
 
 		private void patientInfo_GetPatientInfoCompleted()
