@@ -64,14 +64,10 @@ class Reader:
         info = {"type": t}
         if t in FIXED:
             info["len"] = FIXED[t]
-        elif t in (0x26, 0x68, 0x6D, 0x6E, 0x6F, 0x24):
+        elif t in (0x26, 0x68, 0x6D, 0x6E, 0x6F):
             info["len"] = self.u8()
         elif t in (0x6A, 0x6C, 0x37, 0x3F):
             info["len"], info["prec"], info["scale"] = self.u8(), self.u8(), self.u8()
-        elif t in (0x28,):
-            pass
-        elif t in (0x29, 0x2A, 0x2B):
-            info["scale"] = self.u8()
         elif t in (0xE7, 0xA7, 0xEF, 0xAF):
             info["len"] = self.u16()
             info["collation"] = self.take(5)
@@ -127,15 +123,6 @@ class Reader:
         if t in (0x6A, 0x6C):
             v = decimal.Decimal(int.from_bytes(raw[1:], "little")).scaleb(-info["scale"])
             return v if raw[0] else -v
-        if t == 0x24:
-            return raw.hex()
-        if t == 0x28:
-            return datetime.date(1, 1, 1) + datetime.timedelta(days=int.from_bytes(raw, "little"))
-        if t == 0x2A:
-            tlen = n - 3
-            ticks = int.from_bytes(raw[:tlen], "little")
-            days = int.from_bytes(raw[tlen:], "little")
-            return datetime.datetime(1, 1, 1) + datetime.timedelta(days=days, microseconds=ticks * 10 ** (6 - info["scale"]) if info["scale"] <= 6 else ticks // 10 ** (info["scale"] - 6))
         raise SqlError(50000, "stand-in: unsupported parameter type 0x%02X" % t)
 
 
