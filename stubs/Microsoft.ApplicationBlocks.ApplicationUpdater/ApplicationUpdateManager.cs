@@ -41,6 +41,8 @@ namespace Microsoft.ApplicationBlocks.ApplicationUpdater
 		private Thread _thread;
 		private readonly AutoResetEvent _wake = new AutoResetEvent(false);
 		private volatile bool _running;
+		// The log path of the settings read last, so each log line does not read the config again.
+		private string _logPath = "";
 
 		public event UpdateAppliedEventHandler UpdateApplied;
 
@@ -161,9 +163,8 @@ namespace Microsoft.ApplicationBlocks.ApplicationUpdater
 		{
 			try
 			{
-				string logPath = Settings().LogPath;
-				if (logPath.Length > 0)
-					File.AppendAllText(logPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + message + Environment.NewLine);
+				if (_logPath.Length > 0)
+					File.AppendAllText(_logPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + message + Environment.NewLine);
 			}
 			catch (Exception)
 			{
@@ -201,7 +202,7 @@ namespace Microsoft.ApplicationBlocks.ApplicationUpdater
 				case "HOURS": s.Interval = value * 3600; break;
 				default: s.Interval = value; break;
 			}
-			s.LogPath = text("logListener/@logPath");
+			_logPath = text("logListener/@logPath");
 			s.ApplicationName = text("application/@name");
 			s.BaseDir = text("application/client/baseDir");
 			s.AppStartConfig = text("application/client/xmlFile");
@@ -214,7 +215,7 @@ namespace Microsoft.ApplicationBlocks.ApplicationUpdater
 		private class UpdaterSettings
 		{
 			public int Interval;
-			public string LogPath, ApplicationName, BaseDir, AppStartConfig, TempDir, ServerManifest, ManifestDest;
+			public string ApplicationName, BaseDir, AppStartConfig, TempDir, ServerManifest, ManifestDest;
 		}
 	}
 }

@@ -371,7 +371,7 @@ class Session(socketserver.BaseRequestHandler):
                 for row in rows:
                     out += b"\xD1" + b"".join(encode(i, v) for i, v in zip(infos, row))
                 out += token_done(done_token, DONE_MORE | DONE_COUNT, len(rows))
-            elif 0 <= cur.rowcount < 2 ** 63 and cur.rowcount != -1:
+            elif 0 <= cur.rowcount < 2 ** 63:
                 out += token_done(done_token, DONE_MORE | DONE_COUNT, cur.rowcount, 0xC5)
             if not cur.nextset():
                 return out

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -16,7 +17,7 @@ namespace HISClinic.Tests
 		{
 			_timer.Tick += (s, e) =>
 			{
-				foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
+				foreach (Form f in Application.OpenForms.OfType<Form>().ToList())
 					if (f.GetType().Name == "MessageBoxForm")
 					{
 						Messages.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
@@ -41,10 +42,5 @@ namespace HISClinic.Tests
 		}
 
 		public void Dispose() { _timer.Dispose(); }
-	}
-
-	internal static class FormCollectionExtensions
-	{
-		public static IEnumerable<Form> Cast(this FormCollection forms) { foreach (Form f in forms) yield return f; }
 	}
 }
