@@ -526,9 +526,13 @@ namespace HISClinic
 			short lineNumber = 1;
 			foreach (Prescriptions.t_PrescriptionDetailRow row in _prescriptions.t_PrescriptionDetail)
 				lineNumber = (short)Math.Max(lineNumber, row.LineNumber + 1);
+			// Mono's read-only DataGrid does not follow the rows of the table it is bound to, and a first
+			// row added to an empty table leaves it no current row for good: add unbound, bind again.
+			this.dgdDetail.SetDataBinding(null, "");
 			_prescriptions.t_PrescriptionDetail.Addt_PrescriptionDetailRow(_masterRow.RxID, lineNumber, medicineRow.MedicineID,
 				medicineRow.Name, medicineRow.Spec, (byte)this.nudDailyTimes.Value, (int)this.nudDosage.Value,
 				this.cboCommonUsage.Text, medicineRow.UnitName, medicineRow.UnitPrice, (int)this.nudQuantity.Value, 0);
+			this.dgdDetail.SetDataBinding(_prescriptions, "t_PrescriptionDetail");
 			ShowSumTotal();
 		}
 
@@ -541,6 +545,7 @@ namespace HISClinic
 			if (index < 0 || index >= _prescriptions.t_PrescriptionDetail.Count)
 				return;
 			_prescriptions.t_PrescriptionDetail[index].Delete();
+			this.dgdDetail.SetDataBinding(_prescriptions, "t_PrescriptionDetail");
 			ShowSumTotal();
 		}
 

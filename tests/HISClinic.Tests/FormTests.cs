@@ -167,5 +167,26 @@ namespace HISClinic.Tests
 			}
 			Assert.Null(new Prescription().FindUnpaidPrescriptions(patient.PatientID));
 		}
+
+		[Fact]
+		public void PrescriptionRemovesLinePickedInGrid()
+		{
+			Patients.t_PatientRow patient = BusinessTests.AddPatient(BusinessTests.NewCard());
+			BusinessTests.Register(patient.PatientID, 3);
+			Login("doctor");
+			using (var form = Open(new frmPrescriptionNew()))
+			{
+				Ui.EnterCard(form, patient.CardNumber);
+				Ui.Click(form, "btnAddLine");
+				Ui.Get<ComboBox>(form, "cboMedicine").SelectedIndex = 3;
+				Ui.Click(form, "btnAddLine");
+				Ui.Get<DataGrid>(form, "dgdDetail").CurrentRowIndex = 1;
+				Ui.Click(form, "btnRemoveLine");
+				var detail = Ui.Get<PrescriptionsEx>(form, "_prescriptions").t_PrescriptionDetail;
+				Assert.Equal(1, detail.Count);
+				Assert.Equal("阿莫西林胶囊", detail[0].MedicineName);
+				Assert.Equal("合计：12.50", Ui.Get<Label>(form, "lblSumTotal").Text);
+			}
+		}
 	}
 }
