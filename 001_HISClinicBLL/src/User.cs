@@ -73,8 +73,8 @@ namespace HISClinic.BLL
             private byte[] Encrypt(string salt, string password)
             {                
                 string saltedPwd = salt + password;
-                HashAlgorithm sha = new SHA1CryptoServiceProvider();
-                return sha.ComputeHash(Encoding.Default.GetBytes(saltedPwd));
+                using (HashAlgorithm sha = new SHA1CryptoServiceProvider())
+                    return sha.ComputeHash(Encoding.Default.GetBytes(saltedPwd));
             }            
 
             public override bool Equals(object obj)
