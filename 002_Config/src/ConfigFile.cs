@@ -25,9 +25,8 @@ namespace Config
 
 		public void SetLogPath(string path)
 		{
-			// Works on a fresh load from the file, so edits still pending in the document loaded
-			// by the constructor are not seen here, and an earlier save from that document can
-			// later overwrite this change.
+			// Works on a fresh load from the file and keeps that document after saving, so later
+			// saves from this object carry the change.
 			XmlDocument xmlconfig = new XmlDocument();
 			xmlconfig.XmlResolver = null;
 			xmlconfig.Load(configfilepath);
@@ -64,6 +63,7 @@ namespace Config
 			// given.
 			SetEMABLogPulish(path.Length>0,xmlconfig);
 			xmlconfig.Save(configfilepath);
+			this.xmlconfig = xmlconfig;
 		}
 
 		private void SetEMABLogPulish(bool enable,XmlDocument doc)

@@ -49,6 +49,10 @@ namespace HISClinic.Tests
 			Assert.Equal("on", doc.SelectSingleNode("//exceptionManagement/@mode").Value);
 			new ConfigFile(file).SetLogPath("x.log");
 			Assert.Single(Load(file).GetElementsByTagName("logListener"));
+			var cfg = new ConfigFile(file);
+			cfg.SetLogPath("y.log");
+			cfg.UpdateInterval = 60;
+			Assert.Equal("y.log", Load(file).SelectSingleNode("//logListener/@logPath").Value);
 			new ConfigFile(file).SetLogPath("");
 			doc = Load(file);
 			Assert.Null(doc.SelectSingleNode("//logListener"));
