@@ -1,8 +1,11 @@
 using System;
+using System.Data;
+using System.Drawing;
 using System.Windows.Forms;
 using HISClinic.BLL;
 using HISClinic.DataModel;
 using HISClinic.UIProcess;
+using HISClinic.UIProcess.ColumnStyles;
 using Xunit;
 
 namespace HISClinic.Tests
@@ -186,6 +189,29 @@ namespace HISClinic.Tests
 				Assert.Equal(1, detail.Count);
 				Assert.Equal("阿莫西林胶囊", detail[0].MedicineName);
 				Assert.Equal("合计：12.50", Ui.Get<Label>(form, "lblSumTotal").Text);
+			}
+		}
+
+		[Fact]
+		public void FirstVisitColumnPaintsValueWithNoTranslation()
+		{
+			var table = new DataTable("t_PrescriptionMaster");
+			table.Columns.Add("FirstVisit", typeof(bool));
+			table.Rows.Add(DBNull.Value);
+			table.Rows.Add(false);
+			var column = new DataGridBoolColumnEx { MappingName = "FirstVisit" };
+			column.Translation.Add(true, "初诊");
+			var style = new DataGridTableStyle { MappingName = "t_PrescriptionMaster" };
+			style.GridColumnStyles.Add(column);
+			var grid = new DataGrid { Size = new Size(200, 80) };
+			grid.TableStyles.Add(style);
+			grid.DataSource = table;
+			using (var form = new Form())
+			using (var bitmap = new Bitmap(200, 80))
+			{
+				form.Controls.Add(grid);
+				Open(form);
+				grid.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 80));
 			}
 		}
 	}

@@ -32,13 +32,12 @@ namespace HISClinic.UIProcess.ColumnStyles
 		}
 		protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
 		{
-			// Only an empty table falls back to the base check box; once filled, every value shown
-			// needs an entry.
+			// Only an empty table falls back to the base check box; once filled, a value with no
+			// entry, or a null cell, shows as blank text.
 			if(this._Translation.Count>0)
 			{
 			object Value = GetColumnValueAtRow(source,rowNum);
-			// A value with no entry yields null here and ToString throws during painting.
-			string  Str = this._Translation[Value].ToString();
+			string  Str = Value == null ? "" : System.Convert.ToString(this._Translation[Value]);
 
 			#region 格式化内容
 
@@ -65,16 +64,21 @@ namespace HISClinic.UIProcess.ColumnStyles
 
 			#region 绘制格式后的内容
 
-			// Inset by 2 pixels from the top-left so the text does not touch the grid lines.
-			Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width ,bounds.Height -2 );
+			// Inset by 2 pixels from the top-left, ending at the cell's right and bottom edges, so
+			// the text does not touch the grid lines.
+			Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width -2 ,bounds.Height -2 );
 
 			// The current row is painted by hand in the grid's selection colours, since this
 			// override replaces the base painting.
 			if (rowNum == this.DataGridTableStyle.DataGrid.CurrentRowIndex)
 			{
-				g.FillRectangle(new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),bounds);
-				g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
-					new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor),ColumnContentRect,ColumnTextFormat);
+				using (SolidBrush selectionBack = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),
+					selectionFore = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor))
+				{
+					g.FillRectangle(selectionBack,bounds);
+					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
+						selectionFore,ColumnContentRect,ColumnTextFormat);
+				}
 			}
 			else
 			{
@@ -82,6 +86,7 @@ namespace HISClinic.UIProcess.ColumnStyles
 				g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
 					foreBrush,ColumnContentRect,ColumnTextFormat);
 			}
+			ColumnTextFormat.Dispose();
 			#endregion
 			}
 			else

@@ -22,7 +22,7 @@ namespace HISClinic.UIProcess.ColumnStyles
 		{
 			object Value = this.GetColumnValueAtRow(source,rowNum);
 			// Only decimal values are drawn; any other value, DBNull included, leaves the cell
-			// unpainted.
+			// empty in the background brush passed in.
 			if(Value.GetType().ToString()=="System.Decimal")
 			{
 				// Always two decimals, e.g. 12.5 shows as "12.50" and 3.456 as "3.46".
@@ -51,16 +51,21 @@ namespace HISClinic.UIProcess.ColumnStyles
 
 				#region 绘制格式后的内容
 
-				// Inset by 2 pixels from the top-left so the text does not touch the grid lines.
-				Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width ,bounds.Height -2 );
+				// Inset by 2 pixels from the top-left, ending at the cell's right and bottom edges, so
+				// the text does not touch the grid lines.
+				Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width -2 ,bounds.Height -2 );
 
 				// The current row uses the grid's selection colours; other rows use the brushes
 				// passed in.
 				if (rowNum == this.DataGridTableStyle.DataGrid.CurrentRowIndex)
 				{
-					g.FillRectangle(new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),bounds);
-					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
-						new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor),ColumnContentRect,ColumnTextFormat);
+					using (SolidBrush selectionBack = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),
+						selectionFore = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor))
+					{
+						g.FillRectangle(selectionBack,bounds);
+						g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
+							selectionFore,ColumnContentRect,ColumnTextFormat);
+					}
 				}
 				else
 				{
@@ -68,7 +73,12 @@ namespace HISClinic.UIProcess.ColumnStyles
 					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
 						foreBrush,ColumnContentRect,ColumnTextFormat);
 				}
+				ColumnTextFormat.Dispose();
 				#endregion
+			}
+			else
+			{
+				g.FillRectangle(backBrush,bounds);
 			}
 		}
 	}

@@ -49,16 +49,21 @@ namespace HISClinic.UIProcess.ColumnStyles
 
 			#region 绘制格式后的内容
 
-			// Inset by 2 pixels from the top-left so the text does not touch the grid lines.
-			Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width ,bounds.Height -2 );
+			// Inset by 2 pixels from the top-left, ending at the cell's right and bottom edges, so
+			// the text does not touch the grid lines.
+			Rectangle ColumnContentRect = new Rectangle(bounds.Left + 2,bounds.Top + 2,bounds.Width -2 ,bounds.Height -2 );
 
 			// The current row uses the grid's selection colours; other rows use the brushes passed
 			// in.
 			if (rowNum == this.DataGridTableStyle.DataGrid.CurrentRowIndex)
 			{
-				g.FillRectangle(new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),bounds);
-				g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
-					new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor),ColumnContentRect,ColumnTextFormat);
+				using (SolidBrush selectionBack = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionBackColor),
+					selectionFore = new SolidBrush(this.DataGridTableStyle.DataGrid.SelectionForeColor))
+				{
+					g.FillRectangle(selectionBack,bounds);
+					g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
+						selectionFore,ColumnContentRect,ColumnTextFormat);
+				}
 			}
 			else
 			{
@@ -66,6 +71,7 @@ namespace HISClinic.UIProcess.ColumnStyles
 				g.DrawString(Str,this.DataGridTableStyle.DataGrid.Font,
 					foreBrush,ColumnContentRect,ColumnTextFormat);
 			}
+			ColumnTextFormat.Dispose();
 			#endregion
 		}
 	}
