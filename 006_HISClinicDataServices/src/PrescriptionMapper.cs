@@ -202,8 +202,7 @@ namespace HISClinic.DataServices
             cmd.Parameters.Add(new SqlParameter(PARAM_PrescriberID, "PrescriberID"));
             cmd.Parameters.Add(new SqlParameter(PARAM_PrescriberName, "PrescriberName"));
             cmd.Parameters.Add(new SqlParameter(PARAM_Diagnosis1ID, "Diagnosis1ID"));
-            cmd.Parameters.Add(new SqlParameter(PARAM_PatientID, "Diagnosis1Name"));
-            cmd.Parameters.Add(new SqlParameter(PARAM_Diagnosis1Name, "PatientID"));
+            cmd.Parameters.Add(new SqlParameter(PARAM_Diagnosis1Name, "Diagnosis1Name"));
             cmd.Parameters.Add(new SqlParameter(PARAM_Diagnosis2ID, "Diagnosis2ID"));
             cmd.Parameters.Add(new SqlParameter(PARAM_Diagnosis2Name, "Diagnosis2Name"));
             return cmd;
