@@ -25,8 +25,8 @@ namespace HISClinic
 		private System.Windows.Forms.StatusBar staRegistrationBottom;
 		private System.Windows.Forms.MainMenu BillOfPrescriptionMainMenu;
 		private System.Windows.Forms.ToolBar tlbBillOfPrescriptionTop;
-		private System.Windows.Forms.ToolBarButton btnBillOfPrescrition;
-		private System.Windows.Forms.StatusBar staBillOfPrescritptionBottom;
+		private System.Windows.Forms.ToolBarButton btnBillOfPrescription;
+		private System.Windows.Forms.StatusBar staBillOfPrescriptionBottom;
 		private System.Windows.Forms.MenuItem mnuPrescription;
 		private System.Windows.Forms.MenuItem mitmPrescription;
 		private System.Windows.Forms.MenuItem mnuRegistration;
@@ -48,7 +48,7 @@ namespace HISClinic
 		private System.Windows.Forms.StatusBarPanel p13;
 		private System.Windows.Forms.StatusBarPanel p21;
 		private System.Windows.Forms.StatusBarPanel p22;		
-		private System.Windows.Forms.MainMenu AdmintratormainMenu;
+		private System.Windows.Forms.MainMenu AdministratorMainMenu;
 		private System.Windows.Forms.MenuItem menuItem1;
 		private System.Windows.Forms.MenuItem mitmShowRegistrarUI;
 		private System.Windows.Forms.MenuItem mitmShowDoctorUI;
@@ -58,7 +58,7 @@ namespace HISClinic
 		private System.Windows.Forms.MenuItem menuItem5;
 		private System.Windows.Forms.MainMenu SystemMainmenu;
 		private System.Windows.Forms.MenuItem mnuSystem;
-		private System.Windows.Forms.MainMenu DislpayMainmen;
+		private System.Windows.Forms.MainMenu DisplayMainMenu;
 
 		private SelfUpdater updater;
 		private System.Windows.Forms.MenuItem mnuSetInterval;
@@ -168,12 +168,12 @@ namespace HISClinic
 			this.mitmBillOfPrescription = new System.Windows.Forms.MenuItem();
 			this.mitmBillOfPrescritption = new System.Windows.Forms.MenuItem();
 			this.tlbBillOfPrescriptionTop = new System.Windows.Forms.ToolBar();
-			this.btnBillOfPrescrition = new System.Windows.Forms.ToolBarButton();
-			this.staBillOfPrescritptionBottom = new System.Windows.Forms.StatusBar();
+			this.btnBillOfPrescription = new System.Windows.Forms.ToolBarButton();
+			this.staBillOfPrescriptionBottom = new System.Windows.Forms.StatusBar();
 			this.p21 = new System.Windows.Forms.StatusBarPanel();
 			this.pnlCashierName = new System.Windows.Forms.StatusBarPanel();
 			this.p22 = new System.Windows.Forms.StatusBarPanel();
-			this.AdmintratormainMenu = new System.Windows.Forms.MainMenu();
+			this.AdministratorMainMenu = new System.Windows.Forms.MainMenu();
 			this.menuItem1 = new System.Windows.Forms.MenuItem();
 			this.mitmShowRegistrarUI = new System.Windows.Forms.MenuItem();
 			this.mitmShowDoctorUI = new System.Windows.Forms.MenuItem();
@@ -187,7 +187,7 @@ namespace HISClinic
 			this.mnuStartUpdate = new System.Windows.Forms.MenuItem();
 			this.menuItem5 = new System.Windows.Forms.MenuItem();
 			this.mitmQuit = new System.Windows.Forms.MenuItem();
-			this.DislpayMainmen = new System.Windows.Forms.MainMenu();
+			this.DisplayMainMenu = new System.Windows.Forms.MainMenu();
 			this.panel1 = new System.Windows.Forms.Panel();
 			this.pictureBox1 = new System.Windows.Forms.PictureBox();
 			this.p31.BeginInit();
@@ -215,7 +215,7 @@ namespace HISClinic
 			this.mnuPrescription.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																							 this.mitmPrescription});
 			this.mnuPrescription.Text = "[&C].门诊就诊";
-			this.mnuPrescription.Click += new System.EventHandler(this.menuItem1_Click);
+			this.mnuPrescription.Click += new System.EventHandler(this.mnuPrescription_Click);
 			// 
 			// mitmPrescription
 			// 
@@ -406,7 +406,7 @@ namespace HISClinic
 			// 
 			this.tlbBillOfPrescriptionTop.Appearance = System.Windows.Forms.ToolBarAppearance.Flat;
 			this.tlbBillOfPrescriptionTop.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
-																										this.btnBillOfPrescrition});
+																										this.btnBillOfPrescription});
 			this.tlbBillOfPrescriptionTop.Divider = false;
 			this.tlbBillOfPrescriptionTop.DropDownArrows = true;
 			this.tlbBillOfPrescriptionTop.ImageList = this.imgList;
@@ -418,22 +418,22 @@ namespace HISClinic
 			this.tlbBillOfPrescriptionTop.TextAlign = System.Windows.Forms.ToolBarTextAlign.Right;
 			this.tlbBillOfPrescriptionTop.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tlbBillOfPrescriptionTop_ButtonClick);
 			// 
-			// btnBillOfPrescrition
+			// btnBillOfPrescription
 			// 
-			this.btnBillOfPrescrition.ImageIndex = 2;
-			this.btnBillOfPrescrition.Text = "门诊收费";
+			this.btnBillOfPrescription.ImageIndex = 2;
+			this.btnBillOfPrescription.Text = "门诊收费";
 			// 
-			// staBillOfPrescritptionBottom
+			// staBillOfPrescriptionBottom
 			// 
-			this.staBillOfPrescritptionBottom.Location = new System.Drawing.Point(0, 359);
-			this.staBillOfPrescritptionBottom.Name = "staBillOfPrescritptionBottom";
-			this.staBillOfPrescritptionBottom.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
+			this.staBillOfPrescriptionBottom.Location = new System.Drawing.Point(0, 359);
+			this.staBillOfPrescriptionBottom.Name = "staBillOfPrescriptionBottom";
+			this.staBillOfPrescriptionBottom.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
 																											this.p21,
 																											this.pnlCashierName,
 																											this.p22});
-			this.staBillOfPrescritptionBottom.ShowPanels = true;
-			this.staBillOfPrescritptionBottom.Size = new System.Drawing.Size(635, 21);
-			this.staBillOfPrescritptionBottom.TabIndex = 12;
+			this.staBillOfPrescriptionBottom.ShowPanels = true;
+			this.staBillOfPrescriptionBottom.Size = new System.Drawing.Size(635, 21);
+			this.staBillOfPrescriptionBottom.TabIndex = 12;
 			// 
 			// p21
 			// 
@@ -445,9 +445,9 @@ namespace HISClinic
 			this.p22.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Spring;
 			this.p22.Width = 419;
 			// 
-			// AdmintratormainMenu
+			// AdministratorMainMenu
 			// 
-			this.AdmintratormainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.AdministratorMainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																								 this.menuItem1});
 			// 
 			// menuItem1
@@ -563,7 +563,7 @@ namespace HISClinic
 			this.BackColor = System.Drawing.SystemColors.InactiveCaptionText;
 			this.ClientSize = new System.Drawing.Size(635, 425);
 			this.Controls.Add(this.panel1);
-			this.Controls.Add(this.staBillOfPrescritptionBottom);
+			this.Controls.Add(this.staBillOfPrescriptionBottom);
 			this.Controls.Add(this.tlbBillOfPrescriptionTop);
 			this.Controls.Add(this.staRegistrationBottom);
 			this.Controls.Add(this.tlbRegistrationTop);
@@ -593,7 +593,7 @@ namespace HISClinic
 		}
 		#endregion
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void mnuPrescription_Click(object sender, System.EventArgs e)
 		{
 		
 		}
@@ -658,7 +658,7 @@ namespace HISClinic
 						// Administrators also get the doctor caches because they can switch to the
 						// doctor UI from the admin menu.
 						LoadDoctorCacheData();
-						ShowAdminitratorUI();
+						ShowAdministratorUI();
 						break;
 					// An unknown role ID closes the window, which ends the process.
 					default:
@@ -699,9 +699,9 @@ namespace HISClinic
 		private void LoadMedicineCommonUsageToCache()
 		{
 			//装药品常用用法缓存
-			CommonUsagesEx commomUsageex = new BLL.Medicine.CommonUsage().GetCommonUsage();
-			if (commomUsageex != null)
-				CacheDataManager.SetCacheData("t_CommonUsage", commomUsageex);
+			CommonUsagesEx commonUsageex = new BLL.Medicine.CommonUsage().GetCommonUsage();
+			if (commonUsageex != null)
+				CacheDataManager.SetCacheData("t_CommonUsage", commonUsageex);
 		}
 
 		private void LoadDiseaseToCache()
@@ -722,7 +722,7 @@ namespace HISClinic
 				CacheDataManager.SetCacheData("t_Doctor", doctorsex);
 		}
 
-		private void ShowAdminitratorUI()
+		private void ShowAdministratorUI()
 		{
 			//管理员默认先显示挂号界面
 			ShowRegistrarUI(true);
@@ -732,19 +732,19 @@ namespace HISClinic
 		{
 			// The menu is rebuilt from scratch on every switch. Merge order fixes the top-level
 			// order: role menu, then admin menu, then System last.
-			DislpayMainmen.MenuItems.Clear();
-			DislpayMainmen.MergeMenu(RegistrationMainMenu);
+			DisplayMainMenu.MenuItems.Clear();
+			DisplayMainMenu.MergeMenu(RegistrationMainMenu);
 			if (showAdministratorMenu)
-				DislpayMainmen.MergeMenu(AdmintratormainMenu);
+				DisplayMainMenu.MergeMenu(AdministratorMainMenu);
 
-			DislpayMainmen.MergeMenu(SystemMainmenu);
-			this.Menu = DislpayMainmen;
+			DisplayMainMenu.MergeMenu(SystemMainmenu);
+			this.Menu = DisplayMainMenu;
 			// Only the registration toolbar and status bar stay; the other roles' bars are taken
 			// off the form.
 			this.Controls.Remove(tlbBillOfPrescriptionTop);
 			this.Controls.Remove(tlbPrescriptionTop);
 			this.Controls.Remove(staPrescriptionBottom);
-			this.Controls.Remove(staBillOfPrescritptionBottom);
+			this.Controls.Remove(staBillOfPrescriptionBottom);
 			this.Controls.Add(tlbRegistrationTop);
 			this.Controls.Add(staRegistrationBottom);
 			//
@@ -754,16 +754,16 @@ namespace HISClinic
 
 		private void ShowDoctorUI(bool showAdministratorMenu)
 		{
-			DislpayMainmen.MenuItems.Clear();
-			DislpayMainmen.MergeMenu(PrescriptionMainMenu);
+			DisplayMainMenu.MenuItems.Clear();
+			DisplayMainMenu.MergeMenu(PrescriptionMainMenu);
 			if (showAdministratorMenu)
-				DislpayMainmen.MergeMenu(AdmintratormainMenu);
-			DislpayMainmen.MergeMenu(SystemMainmenu);
-			this.Menu = DislpayMainmen;
+				DisplayMainMenu.MergeMenu(AdministratorMainMenu);
+			DisplayMainMenu.MergeMenu(SystemMainmenu);
+			this.Menu = DisplayMainMenu;
 			this.Controls.Remove(tlbBillOfPrescriptionTop);
 			this.Controls.Remove(tlbRegistrationTop);
 			this.Controls.Remove(staRegistrationBottom);
-			this.Controls.Remove(staBillOfPrescritptionBottom);
+			this.Controls.Remove(staBillOfPrescriptionBottom);
 			this.Controls.Add(tlbPrescriptionTop);
 			this.Controls.Add(staPrescriptionBottom);
 			//加载所有医师相关信息到界面
@@ -774,18 +774,18 @@ namespace HISClinic
 
 		private void ShowCashierUI(bool showAdministratorMenu)
 		{
-			DislpayMainmen.MenuItems.Clear();
-			DislpayMainmen.MergeMenu(BillOfPrescriptionMainMenu);
+			DisplayMainMenu.MenuItems.Clear();
+			DisplayMainMenu.MergeMenu(BillOfPrescriptionMainMenu);
 			if (showAdministratorMenu)
-				DislpayMainmen.MergeMenu(AdmintratormainMenu);
-			DislpayMainmen.MergeMenu(SystemMainmenu);
-			this.Menu = DislpayMainmen;
+				DisplayMainMenu.MergeMenu(AdministratorMainMenu);
+			DisplayMainMenu.MergeMenu(SystemMainmenu);
+			this.Menu = DisplayMainMenu;
 			this.Controls.Remove(tlbRegistrationTop);
 			this.Controls.Remove(tlbPrescriptionTop);
 			this.Controls.Remove(staPrescriptionBottom);
 			this.Controls.Remove(staRegistrationBottom);
 			this.Controls.Add(tlbBillOfPrescriptionTop);
-			this.Controls.Add(staBillOfPrescritptionBottom);
+			this.Controls.Add(staBillOfPrescriptionBottom);
 			//加载所有收费员相关信息到界面
 			pnlCashierName.Text = ((UsersEx)CacheDataManager.GetCacheData("t_User")).t_User.Rows[0]["Name"].ToString();		
 		}
