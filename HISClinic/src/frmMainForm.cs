@@ -850,8 +850,7 @@ namespace HISClinic
 
 		private void tlbPrescriptionTop_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
 		{
-			int buttonIndex = tlbPrescriptionTop.Buttons.IndexOf(e.Button);
-			switch (buttonIndex)
+			switch (tlbPrescriptionTop.Buttons.IndexOf(e.Button))
 			{
 				case 0:
 					ShowPrescriptionNewForm();
@@ -882,8 +881,7 @@ namespace HISClinic
 
 		private void tlbBillOfPrescriptionTop_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
 		{
-			int buttonIndex = tlbBillOfPrescriptionTop.Buttons.IndexOf(e.Button);
-			switch (buttonIndex)
+			switch (tlbBillOfPrescriptionTop.Buttons.IndexOf(e.Button))
 			{
 				case 0:
 					ShowBillOfPrescriptionNewForm();
@@ -966,10 +964,7 @@ namespace HISClinic
 			// The new interval is applied only when the dialog closes with OK; it is passed to the
 			// updater as the dialog returns it.
 			if (frm.DialogResult == DialogResult.OK)
-			{
-				int newInterval = frm.UpdateInterval;
-				updater.Interval = newInterval;
-			}
+				updater.Interval = frm.UpdateInterval;
 			frm.Dispose();
 			
 		}

@@ -397,8 +397,7 @@ namespace HISClinic
             {
                 try
                 {
-                    var dat = new Patient();
-                    PatientsEx patients = dat.FindPatientByCardNumber(txtCardNumber.Text);
+                    PatientsEx patients = new Patient().FindPatientByCardNumber(txtCardNumber.Text);
                     // When several rows match the card, only the first one is edited.
                     _patientRow = patients.t_Patient.Rows.Count > 0
                         ? (t_PatientRow)patients.t_Patient.Rows[0]
@@ -412,7 +411,7 @@ namespace HISClinic
                         // female button is set explicitly.
                         rdoFemale.Checked = !rdoMale.Checked;
                         if (_patientRow["BirthDate"] != DBNull.Value)
-                            dtpBirthDate.Value = Convert.ToDateTime(_patientRow.BirthDate);
+                            dtpBirthDate.Value = _patientRow.BirthDate;
                         else
                             dtpBirthDate.Value = DateTime.Today;
                         txtTelephone.Text = _patientRow.Telephone;
@@ -486,7 +485,7 @@ namespace HISClinic
                     {
                         _patientRow.Name = txtName.Text;
                         // Sex is stored as true for male and false for female.
-                        _patientRow.Sex = rdoMale.Checked ? true : false;
+                        _patientRow.Sex = rdoMale.Checked;
                         // Today stands for "no birth date": the picker is set to today when the
                         // stored value is null or the form is cleared. Leaving it at today keeps
                         // the row's stored value, null included.
@@ -498,8 +497,7 @@ namespace HISClinic
                         // The card number is written back as well, so the patient's card can be
                         // changed here.
                         _patientRow.CardNumber = txtCardNumber.Text.Trim();
-                        var papatientNo = new Patient();
-                        papatientNo.EditPatientInfo(_patientRow);
+                        new Patient().EditPatientInfo(_patientRow);
 
                         MessageProcess.ShowInformation("保存病人信息成功!");
                         // Setting DialogResult lets the caller see a successful save. After a

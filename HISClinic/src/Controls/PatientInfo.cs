@@ -222,8 +222,8 @@ namespace HISClinic.Controls
 
 		private void txtCardNumber_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			// 13 is the Enter key; other keys are left to the text box.
-			if(e.KeyChar == 13)
+			// Only Enter looks up; other keys are left to the text box.
+			if(e.KeyChar == (char)Keys.Enter)
 			{
 				// Whitespace-only input counts as empty and makes no lookup.
 				if(this.txtCardNumber.Text.Trim().Length == 0)
@@ -240,7 +240,7 @@ namespace HISClinic.Controls
 						// With several matches, only the first row is shown.
 						_PatientRow = (Patients.t_PatientRow)patients.t_Patient.Rows[0];
 						this.lblNameValue.Text = _PatientRow.Name;
-						this.lblSexValue.Text = _PatientRow.Sex==true?"男":"女";
+						this.lblSexValue.Text = _PatientRow.Sex?"男":"女";
 						// Age may be null in the row, so it is checked before reading the typed
 						// property, and shown blank when missing.
 						this.lblAgeValue.Text = _PatientRow["Age"]!=DBNull.Value?_PatientRow.Age.ToString():"";
