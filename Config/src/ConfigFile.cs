@@ -61,12 +61,12 @@ namespace Config
 			}
 			// The exceptionManagement mode follows the log setting: "on" only when a path is
 			// given.
-			SetEMABLogPulish(path.Length>0,xmlconfig);
+			SetEMABLogPublish(path.Length>0,xmlconfig);
 			xmlconfig.Save(configfilepath);
 			this.xmlconfig = xmlconfig;
 		}
 
-		private void SetEMABLogPulish(bool enable,XmlDocument doc)
+		private void SetEMABLogPublish(bool enable,XmlDocument doc)
 		{
 			// Throws if configuration/exceptionManagement or its mode attribute is missing.
 			XmlNode node = doc.SelectSingleNode("configuration/exceptionManagement");

@@ -19,15 +19,15 @@ namespace DBSetupAction
 			cn= new SqlConnection(strCnStr);		
 		}
 
-		// Open connction
-		private void OpenConnction()
+		// Open connection
+		private void OpenConnection()
 		{
             if(cn.State != ConnectionState.Open)
                 cn.Open();
 		}	
 
 		// Close connection
-		private void CloseConnction()
+		private void CloseConnection()
 		{
             if (cn.State == ConnectionState.Open)
                 cn.Close();
@@ -37,7 +37,7 @@ namespace DBSetupAction
 		{
 			try
             {
-				OpenConnction();
+				OpenConnection();
 				SqlCommand sqlcmd = new SqlCommand(sql,cn);
                 sqlcmd.ExecuteNonQuery();
 			}
@@ -49,7 +49,7 @@ namespace DBSetupAction
 			{
 				// The connection is closed after every statement, so each ExecSql call opens it
 				// again.
-				CloseConnction();
+				CloseConnection();
 			}
 		}
         public void RestoreDB(string backupfile, string dbname, string[,] descfiles)

@@ -22,7 +22,7 @@ namespace HISClinic.BLL
         /// <returns></returns>
         public bool AddPatientInfo(Patients.t_PatientRow patientRow)
         {
-            if (!IsCardNumberExisits(patientRow.CardNumber))
+            if (!IsCardNumberExists(patientRow.CardNumber))
                 return new PatientMapper().Insert(patientRow);
             else
                 throw new ApplicationException("卡号已经存在！");
@@ -53,7 +53,7 @@ namespace HISClinic.BLL
         /// </summary>
         /// <param name="cardNumber"></param>
         /// <returns></returns>
-        private bool IsCardNumberExisits(string cardNumber)
+        private bool IsCardNumberExists(string cardNumber)
         {
             PatientsEx patientsEx = new PatientMapper().FindPatientByCardNumber(cardNumber);
             if (patientsEx.t_Patient.Count > 0)

@@ -57,11 +57,11 @@ namespace HISClinic.BLL
 
         public class Password
         {
-            private byte[] _pwassword;
+            private byte[] _password;
 
             public Password(string salt, string password)
             {
-                _pwassword = Encrypt(salt, password);
+                _password = Encrypt(salt, password);
             }
 
             /// <summary>
@@ -84,10 +84,10 @@ namespace HISClinic.BLL
             }
             public bool Equals(byte[] pwd)
             {
-                return Compare2Byts(_pwassword, pwd);                
+                return Compare2Bytes(_password, pwd);                
             }
 
-            private bool Compare2Byts(byte[] bts1, byte[] bts2)
+            private bool Compare2Bytes(byte[] bts1, byte[] bts2)
             {
                 if (bts1.Length != bts2.Length)
                     return false;

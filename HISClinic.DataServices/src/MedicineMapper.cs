@@ -18,7 +18,7 @@ namespace HISClinic.DataServices
         public MedicinesEx GetMedicine()
         {
             MedicinesEx medicines = new MedicinesEx();
-            using (SqlConnection conn = HISDBConfig.GetNewConection())
+            using (SqlConnection conn = HISDBConfig.GetNewConnection())
             {
                 SqlHelper.FillDataset(conn, "ut_GetMedicine", medicines, new string[] { "t_Medicine" });
             }
@@ -40,7 +40,7 @@ namespace HISClinic.DataServices
             public CommonUsagesEx GetCommonUsage()
             {
                 CommonUsagesEx commonUsages = new CommonUsagesEx();
-                using (SqlConnection conn = HISDBConfig.GetNewConection())
+                using (SqlConnection conn = HISDBConfig.GetNewConnection())
                 {
                     SqlHelper.FillDataset(conn, "ut_GetCommonUsage", commonUsages, new string[] { "t_CommonUsage" });
                 }

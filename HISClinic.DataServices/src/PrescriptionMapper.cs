@@ -321,7 +321,7 @@ namespace HISClinic.DataServices
             SqlParameter[] sqlParams ={ new SqlParameter(PARAM_PatientID, PatientID) };
 
             PrescriptionsEx prescriptions = new PrescriptionsEx();
-            using (SqlConnection conn = HISDBConfig.GetNewConection())
+            using (SqlConnection conn = HISDBConfig.GetNewConnection())
             {
                 SqlHelper.FillDataset(conn, "ut_FindPrescriptionByPatientID", prescriptions, new string[] { "t_PrescriptionMaster", "t_PrescriptionDetail" },sqlParams);
             }

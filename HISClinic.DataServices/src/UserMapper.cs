@@ -72,7 +72,7 @@ namespace HISClinic.DataServices
             public DoctorsEx GetDoctor()
             {
                 DoctorsEx doctors = new DoctorsEx();
-                using (SqlConnection conn = HISDBConfig.GetNewConection())
+                using (SqlConnection conn = HISDBConfig.GetNewConnection())
                 {
                     SqlHelper.FillDataset(conn, "ut_GetDoctor", doctors, new string[] { "t_Doctor" });
                 }
@@ -90,7 +90,7 @@ namespace HISClinic.DataServices
                 DoctorsEx doctors = new DoctorsEx();
 
                 SqlParameter[] sqlParams ={ new SqlParameter(PARAM_DoctorID, doctorID) };
-                using (SqlConnection conn = HISDBConfig.GetNewConection())
+                using (SqlConnection conn = HISDBConfig.GetNewConnection())
                 {
 
                     SqlHelper.FillDataset(conn, "ut_GetDoctorByDoctorID", doctors, new string[] { "t_Doctor" }, sqlParams);

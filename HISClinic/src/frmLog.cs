@@ -8,7 +8,7 @@ namespace HISClinic
 	/// </summary>
 	public class frmLog : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.Label lblInterval;
+		private System.Windows.Forms.Label lblLogFile;
 		private System.Windows.Forms.TextBox txtLogFile;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Button btnCancel;
@@ -40,19 +40,19 @@ namespace HISClinic
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
-			this.lblInterval = new System.Windows.Forms.Label();
+			this.lblLogFile = new System.Windows.Forms.Label();
 			this.txtLogFile = new System.Windows.Forms.TextBox();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// lblInterval
+			// lblLogFile
 			// 
-			this.lblInterval.AutoSize = true;
-			this.lblInterval.Location = new System.Drawing.Point(24, 26);
-			this.lblInterval.Name = "lblInterval";
-			this.lblInterval.TabIndex = 0;
-			this.lblInterval.Text = "日志文件：";
+			this.lblLogFile.AutoSize = true;
+			this.lblLogFile.Location = new System.Drawing.Point(24, 26);
+			this.lblLogFile.Name = "lblLogFile";
+			this.lblLogFile.TabIndex = 0;
+			this.lblLogFile.Text = "日志文件：";
 			// 
 			// txtLogFile
 			// 
@@ -91,7 +91,7 @@ namespace HISClinic
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.txtLogFile);
-			this.Controls.Add(this.lblInterval);
+			this.Controls.Add(this.lblLogFile);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;

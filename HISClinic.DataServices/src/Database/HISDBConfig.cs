@@ -12,10 +12,10 @@ namespace HISClinic.DataServices.Database
 
         public static SqlConnection GetConnection()
         {
-            return GetNewConection();
+            return GetNewConnection();
         }
 
-        public static SqlConnection GetNewConection()
+        public static SqlConnection GetNewConnection()
         {
             return new SqlConnection(ConfigurationManager.AppSettings[KEY_ConnectionString]);
         }
